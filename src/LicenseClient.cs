@@ -21,7 +21,7 @@ internal sealed class ActivationResponse
 /// </summary>
 internal static class LicenseClient
 {
-    private const string ApiUrl = "https://license-api.example/api/activate.php";
+    private static readonly string ApiUrl = Environment.GetEnvironmentVariable("LICENSE_API_URL") ?? "https://license-api.example/api/activate.php";
 
     /// <summary>
     /// One shared client for the process; a request that takes longer than 15 seconds throws
