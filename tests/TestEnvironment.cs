@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -12,6 +14,9 @@ namespace AutoTypeKeys.Tests;
 
 internal static class TestEnvironment
 {
+    /// <summary>Where LicenseClient sends activations during the tests; nothing listens unless a test starts a server.</summary>
+    public static string ServerPrefix { get; private set; } = "";
+
     /// <summary>
     /// Runs before any test: the licence file and Mono's key store go to a fresh folder, never the
     /// real user's.
@@ -23,6 +28,12 @@ internal static class TestEnvironment
         Directory.CreateDirectory(home);
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
+
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        ServerPrefix = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+        probe.Stop();
+        Environment.SetEnvironmentVariable("LICENSE_API_URL", ServerPrefix + "api/activate.php");
     }
 
     /// <summary>Awaited continuations of the forms' async handlers come back to this thread.</summary>
