@@ -45,7 +45,8 @@ public class ActivationTests
     /// <summary>Types the key, clicks 認証する and pumps messages until the handler has finished.</summary>
     private static LicenseDialog Activate(string key)
     {
-        UseFormsContext();
+        // Awaited continuations of the async click handler come back to this thread, as under Application.Run.
+        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
         var dlg = new LicenseDialog();
         dlg.Show();
         var button = Field<Button>(dlg, "_btnActivate");

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -35,10 +34,6 @@ internal static class TestEnvironment
         probe.Stop();
         Environment.SetEnvironmentVariable("LICENSE_API_URL", ServerPrefix + "api/activate.php");
     }
-
-    /// <summary>Awaited continuations of the forms' async handlers come back to this thread.</summary>
-    public static void UseFormsContext() =>
-        SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 
     public static T Find<T>(Control parent, Func<T, bool> match) where T : Control =>
         parent.Controls.OfType<T>().Single(match);
