@@ -10,8 +10,8 @@ namespace AutoTypeKeys
         static void Main()
         {
             const int maxInstances = 2;
-            using var mutex = new Semaphore(maxInstances, maxInstances, "AutoTypeKeys_InstanceLimit");
-            if (!mutex.WaitOne(0))
+            using var semaphore = new Semaphore(maxInstances, maxInstances, "AutoTypeKeys_InstanceLimit");
+            if (!semaphore.WaitOne(0))
             {
                 System.Windows.Forms.MessageBox.Show(
                     $"AutoTypeKeys はすでに{maxInstances}つ起動しています。",
@@ -27,7 +27,7 @@ namespace AutoTypeKeys
             }
             finally
             {
-                mutex.Release();
+                semaphore.Release();
             }
         }
     }
